@@ -72,15 +72,15 @@ namespace CRUFL_SwissQr
             }
         }
         /// <summary>
-        /// Reads the 5 characters after the country code and check digits as the institution id.
-        /// Example: "CH4431999123000889012" gives "31999", which lies inside 30000–31999, so the
-        /// result is "QRR". Any other readable id gives "SCOR", and input shorter than 9 characters
-        /// throws.
+        /// Removes spaces, then reads the 5 characters after the country code and check digits as
+        /// the institution id. Example: "CH44 3199 9123 0008 8901 2" gives "31999", which lies
+        /// inside 30000–31999, so the result is "QRR". Any other readable id gives "SCOR", and
+        /// input with fewer than 9 characters besides spaces throws.
         /// </summary>
         public string GetIbanType(string iban)
         {
             string ret = "";
-            if (!int.TryParse(iban.Substring(4, 5), out int iid)) ret = "IID not redable";
+            if (!int.TryParse(iban.Replace(" ", "").Substring(4, 5), out int iid)) ret = "IID not redable";
             else if (iid >= 30000 && iid <= 31999) ret = "QRR";
             else ret = "SCOR";
             return ret;

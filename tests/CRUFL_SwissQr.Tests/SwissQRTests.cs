@@ -37,6 +37,7 @@ namespace CRUFL_SwissQr.Tests
         [Theory]
         [InlineData("CH4431999123000889012", "QRR")]
         [InlineData("CH4430000123000889012", "QRR")]
+        [InlineData("CH44 3199 9123 0008 8901 2", "QRR")]
         [InlineData("CH9300762011623852957", "SCOR")]
         [InlineData("CH44AB999123000889012", "IID not redable")]
         public void GetIbanType_ReadsInstitutionId(string iban, string expected)
