@@ -40,10 +40,11 @@ namespace CRUFL_SwissQr
             // Draws 10 pixels per module with quiet zones, and the cross covers 15% of the image
             // with a 6-pixel border. The cross hides the modules under it, so a larger icon or a
             // lower error correction level can leave the code unreadable.
+            using (Bitmap crossImage = CRUFL_SwissQr.Properties.Resources.ch_cross)
             using (Bitmap qrCodeImage = qrCode.GetGraphic(10
                 , Color.Black
                 , Color.White
-                , CRUFL_SwissQr.Properties.Resources.ch_cross
+                , crossImage
                 , 15
                 , 6
                 , true
