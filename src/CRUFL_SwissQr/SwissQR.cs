@@ -277,7 +277,7 @@ namespace CRUFL_SwissQr
                 {
                     numericString.Append(c);
                 }
-                else if (char.IsLetter(c))
+                else if (char.IsLetter(c) && c < 128)
                 {
                     // A=10, B=11, ..., Z=35
                     numericString.Append((char.ToUpper(c) - 'A' + 10).ToString("00"));
@@ -345,7 +345,7 @@ namespace CRUFL_SwissQr
                 {
                     numericString.Append(c);
                 }
-                else if (char.IsLetter(c))
+                else if (char.IsLetter(c) && c < 128)
                 {
                     numericString.Append((char.ToUpper(c) - 'A' + 10).ToString("00"));
                 }
