@@ -59,8 +59,8 @@ namespace QRCoder
 
             var bitmapHead = new List<byte>();
             bitmapHead.AddRange(new byte[] { 0x42, 0x4D, 0x4C, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x1A, 0x00, 0x00, 0x00, 0x0C, 0x00, 0x00, 0x00 });
-            bitmapHead.AddRange(IntTo4Byte(imageSize));
-            bitmapHead.AddRange(IntTo4Byte(imageSize));
+            bitmapHead.AddRange(IntTo2Byte(imageSize));
+            bitmapHead.AddRange(IntTo2Byte(imageSize));
             bitmapHead.AddRange(new byte[] { 0x01, 0x00, 0x18, 0x00 });
 
             // Rows are written bottom-up, one module row at a time, and each is repeated
@@ -114,12 +114,9 @@ namespace QRCoder
             return byteColor;
         }
 
-        private byte[] IntTo4Byte(int inp)
+        private byte[] IntTo2Byte(int inp)
         {
-            var inpBit = new byte[] { 0x00, (byte)((inp >> (0x01 * 8)) & 0xff) };
-            inpBit[0] = (byte)(inp & 0xff);
-
-            return inpBit;
+            return new byte[] { (byte)(inp & 0xff), (byte)((inp >> 8) & 0xff) };
         }
     }
 }
