@@ -57,11 +57,11 @@ namespace QRCoder
             var darkColorRgbReverse = darkColorRgb.Reverse();
             var lightColorRgbReverse = lightColorRgb.Reverse();
 
-            var bitmapHead = new List<byte>();
-            bitmapHead.AddRange(new byte[] { 0x42, 0x4D, 0x4C, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x1A, 0x00, 0x00, 0x00, 0x0C, 0x00, 0x00, 0x00 });
-            bitmapHead.AddRange(IntTo2Byte(imageSize));
-            bitmapHead.AddRange(IntTo2Byte(imageSize));
-            bitmapHead.AddRange(new byte[] { 0x01, 0x00, 0x18, 0x00 });
+            var bitmapBytes = new List<byte>();
+            bitmapBytes.AddRange(new byte[] { 0x42, 0x4D, 0x4C, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x1A, 0x00, 0x00, 0x00, 0x0C, 0x00, 0x00, 0x00 });
+            bitmapBytes.AddRange(IntTo2Byte(imageSize));
+            bitmapBytes.AddRange(IntTo2Byte(imageSize));
+            bitmapBytes.AddRange(new byte[] { 0x01, 0x00, 0x18, 0x00 });
 
             // Rows are written bottom-up, one module row at a time, and each is repeated
             // pixelsPerModule times.
@@ -77,7 +77,7 @@ namespace QRCoder
 
                         for (var pixelPerModuleCounter2 = 0; pixelPerModuleCounter2 < pixelsPerModule; pixelPerModuleCounter2++)
                         {
-                            bitmapHead.AddRange(isDarkPixel ? darkColorRgbReverse : lightColorRgbReverse);
+                            bitmapBytes.AddRange(isDarkPixel ? darkColorRgbReverse : lightColorRgbReverse);
                         }
                     }
 
@@ -88,15 +88,15 @@ namespace QRCoder
                     {
                         for (var i = 0; i < imageSize % 4; i++)
                         {
-                            bitmapHead.Add(0);
+                            bitmapBytes.Add(0);
                         }
                     }
                 }
             }
 
-            bitmapHead.AddRange(new byte[] { 0x00, 0x00 });
+            bitmapBytes.AddRange(new byte[] { 0x00, 0x00 });
 
-            return bitmapHead.ToArray();
+            return bitmapBytes.ToArray();
         }
 
         private byte[] HexColorToByteArray(string colorString)
