@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Text;
 using System.IO;
 using QRCoder;
@@ -40,7 +39,7 @@ namespace CRUFL_SwissQr
             // Draws 10 pixels per module with quiet zones, and the cross covers 15% of the image
             // with a 6-pixel border. The cross hides the modules under it, so a larger icon or a
             // lower error correction level can leave the code unreadable.
-            using (Bitmap crossImage = CRUFL_SwissQr.Properties.Resources.ch_cross)
+            using (Bitmap crossImage = Properties.Resources.ch_cross)
             using (Bitmap qrCodeImage = qrCode.GetGraphic(10
                 , Color.Black
                 , Color.White
@@ -68,7 +67,7 @@ namespace CRUFL_SwissQr
         {
             using (var stream = new MemoryStream())
             {
-                img.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                img.Save(stream, ImageFormat.Png);
                 return stream.ToArray();
             }
         }
@@ -268,7 +267,7 @@ namespace CRUFL_SwissQr
             string calculationString = body + "RF" + checkDigits;
 
             // Convert letters to numbers (A=10, B=11, ..., Z=35)
-            System.Text.StringBuilder numericString = new System.Text.StringBuilder();
+            StringBuilder numericString = new StringBuilder();
             // The first four characters are moved behind the body and each letter becomes a
             // two-digit number. Example: "RF741" becomes "1" + "2715" + "74" = "1271574".
             foreach (char c in calculationString)
@@ -338,7 +337,7 @@ namespace CRUFL_SwissQr
             string dataForCheck = reference + "RF00";
 
             // Convert letters to numbers
-            System.Text.StringBuilder numericString = new System.Text.StringBuilder();
+            StringBuilder numericString = new StringBuilder();
             foreach (char c in dataForCheck)
             {
                 if (char.IsDigit(c))
