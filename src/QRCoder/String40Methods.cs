@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 
 namespace QRCoder
 {
@@ -26,7 +25,6 @@ namespace QRCoder
 
         //Reverse a string from last character to first character
         public static string ReverseString(string str)
-
         {
             // Null input throws; empty input returns an empty string.
             char[] originalArray = str.ToCharArray();
@@ -35,7 +33,6 @@ namespace QRCoder
             int i = 0;
             int j = str.Length - 1;
             while (i < str.Length)
-
             {
                 reverseArray[i] = originalArray[j];
                 i++;
